@@ -24,6 +24,7 @@ class Program
 
         string file = Path.GetTempFileName();
         bool removed = false;
+        Thread.Sleep(200); // Mono's file watchers may still report the file's creation
         myCache.Add("numbers", new[] { 1, 2, 3 }, file, DateTime.Now.AddMinutes(5), Cache.NoSlidingExpiration, CacheItemPriority.High,
             (key, value, reason) => { Console.WriteLine("removal callback: key " + key + ", MD5 " + value + ", reason " + reason); removed = true; });
         Console.WriteLine("Get(\"numbers\") = " + string.Join(",", (int[])myCache.Get("numbers")));

@@ -57,6 +57,7 @@ public class CacheTests
         dynamic cache = Create(type);
         string key = type.Name + "File", file = Path.GetTempFileName();
         CacheItemRemovedReason? reason = null;
+        Thread.Sleep(200); // Mono's file watchers may still report the file's creation
         cache.Add(key, "value", file, Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(5), CacheItemPriority.AboveNormal,
             (CacheItemRemovedCallback)((k, v, r) => reason = r));
         Assert.Equal(ObjectUtility.CalculateMD5Hash("value"), HttpRuntime.Cache[key]);
