@@ -62,7 +62,7 @@ namespace CacheAPI
             if (absoluteExpiration == Cache.NoAbsoluteExpiration)
                 absoluteExpiration = DateTime.MaxValue;
             if (slidingExpiration == Cache.NoSlidingExpiration)
-                slidingExpiration = new TimeSpan(0, 0, 0);
+                slidingExpiration = TimeSpan.Zero;
 
             //add to local cache
             string hash = ObjectUtility.CalculateMD5Hash(Value);

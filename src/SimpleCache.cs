@@ -49,7 +49,7 @@ namespace CacheAPI
             }
             if (slidingExpiration == Cache.NoSlidingExpiration)
             {
-                slidingExpiration = new TimeSpan(0, 0, 0);
+                slidingExpiration = TimeSpan.Zero;
             }
             var md5Hash=ObjectUtility.CalculateMD5Hash(Value);
             cache.Add(Key, md5Hash, dependencies, absoluteExpiration, slidingExpiration, priority, onRemoveCallback);
