@@ -70,12 +70,10 @@ namespace CacheAPI
 
             //add to service
             Key = BuildKey(Key);
-            
-            byte[] objectBytes = ObjectUtility.ObjectToByteArray(Value);
 
             cacheService.Insert(
                     Key,
-                    objectBytes,
+                    ObjectUtility.ObjectToByteArray(Value),
                     dependencyFilePath,
                     sPriority,
                     absoluteExpiration,

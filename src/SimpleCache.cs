@@ -54,8 +54,7 @@ namespace CacheAPI
             var md5Hash=ObjectUtility.CalculateMD5Hash(Value);
             cache.Add(Key, md5Hash, dependencies, absoluteExpiration, slidingExpiration, priority, onRemoveCallback);
             Key = BuildKey(Key); //加入ClientId验证
-            var v = ObjectUtility.ObjectToByteArray(Value);
-            cacheService.Insert(Key, v, dependencyFilePath, priorityStr, absoluteExpiration, slidingExpiration);
+            cacheService.Insert(Key, ObjectUtility.ObjectToByteArray(Value), dependencyFilePath, priorityStr, absoluteExpiration, slidingExpiration);
         }
 
         public void Remove(string Key)
